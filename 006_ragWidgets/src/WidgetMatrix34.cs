@@ -1,0 +1,29 @@
+using System.Drawing;
+using ragCore;
+
+namespace ragWidgets
+{
+	public class WidgetMatrix34 : WidgetMatrix
+	{
+		public WidgetMatrix34(BankPipe pipe, uint id, string title, string memo, float[][] matrix, float min, float max, float step, Color fillColor, bool readOnly)
+			: base(pipe, id, title, memo, matrix, EnumType.Matrix34, min, max, step, fillColor, readOnly)
+		{
+		}
+		public override int GetWidgetTypeGUID()
+		{
+			return GetStaticGUID();
+		}
+		public static int GetStaticGUID()
+		{
+			return Widget.ComputeGUID('m', 't', 'x', '2');
+		}
+		private static bool RemoteHandler(BankRemotePacket packet, out string errorMessage)
+		{
+			return RemoteHandler(packet, out errorMessage, EnumType.Matrix34, GetStaticGUID());
+		}
+		public static void AddHandlers(BankRemotePacketProcessor packetProcessor)
+		{
+			packetProcessor.AddType(GetStaticGUID(), new BankRemotePacketProcessor.HandlerDel(RemoteHandler));
+		}
+	}
+}
