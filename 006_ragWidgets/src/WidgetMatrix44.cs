@@ -7,6 +7,7 @@ namespace ragWidgets
 	{
 		public WidgetMatrix44(BankPipe pipe, uint id, string title, string memo, float[][] matrix, float min, float max, float step, Color fillColor, bool readOnly)
 			: base(pipe, id, title, memo, matrix, EnumType.Matrix44, min, max, step, fillColor, readOnly)
+		// BaseClass does all the work here
 		{
 		}
 		public override int GetWidgetTypeGUID()
@@ -15,7 +16,7 @@ namespace ragWidgets
 		}
 		public static int GetStaticGUID()
 		{
-			return Widget.ComputeGUID('m', 't', 'x', '4');
+			return Widget.ComputeGUID('m', 't', 'x', '6');
 		}
 		private static bool RemoteHandler(BankRemotePacket packet, out string errorMessage)
 		{

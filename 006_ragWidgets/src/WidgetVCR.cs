@@ -1,5 +1,4 @@
 using System;
-using ragWidgets.Interfaces;
 using ragCore;
 using System.Drawing;
 
