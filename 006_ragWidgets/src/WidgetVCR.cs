@@ -274,6 +274,7 @@ namespace ragWidgets
 				case "pause":
 					Pause();
 					break;
+				case "play":
 				case "playforwards":
 					PlayForwards();
 					break;

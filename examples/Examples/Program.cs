@@ -14,8 +14,9 @@ namespace Examples
             switch (name)
             {
                 case "compress": return CompressExample.Run(rest);
+                case "rag": return RagExample.Run(rest);
                 default:
-                    Console.WriteLine("usage: Examples compress IN OUT");
+                    Console.WriteLine("usage: Examples compress IN OUT | rag");
                     return 2;
             }
         }

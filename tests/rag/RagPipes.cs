@@ -29,14 +29,7 @@ namespace FrontEnd.Tests.rag
             ClientSocket = new NamedPipeSocket(client);
             Game = new BankPipe(GameSocket);
             Client = new BankPipe(ClientSocket);
-            foreach (Action<BankRemotePacketProcessor> add in new Action<BankRemotePacketProcessor>[] {
-                WidgetGroup.AddHandlers, WidgetTitle.AddHandlers, WidgetSeparator.AddHandlers, WidgetSliderFloat.AddHandlers,
-                WidgetSliderInt.AddHandlers, WidgetCombo.AddHandlers, WidgetMatrix.AddHandlers, WidgetVCR.AddHandlers,
-                WidgetTreeList.AddHandlers, WidgetButton.AddHandlers, WidgetToggle.AddHandlers, WidgetText.AddHandlers,
-                WidgetVector3.AddHandlers, WidgetData.AddHandlers })
-            {
-                add(Processor);
-            }
+            ragClient.Client.AddHandlers(Processor);
         }
 
         /// <summary>
