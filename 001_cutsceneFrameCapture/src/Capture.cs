@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using LORVIVIO.Base.Logging;
 using LORVIVIO.Base.Logging.Universal;
-using LORVIVIO.Base;
 
 namespace cutsceneFrameCapture
 {

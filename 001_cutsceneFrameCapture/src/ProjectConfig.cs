@@ -1,7 +1,6 @@
 using LORVIVIO.Base.Logging;
 using LORVIVIO.Base.Configuration;
 using LORVIVIO.Base.Logging.Universal;
-using LORVIVIO.Base.Logging.Universal.EntityFormatter;
 
 
 namespace cutsceneFrameCapture

@@ -5,8 +5,6 @@ namespace cutsceneFrameCapture
     using System.IO;
     using System.Linq;
     using LORVIVIO.Base.Logging;
-    using LORVIVIO.Platform;
-    using LORVIVIO.Metadata.Parser;
     using LORVIVIO.Metadata.Model;
     using LORVIVIO.Base.Configuration;
     using LORVIVIO.Metadata.Data;

@@ -1,7 +1,6 @@
 namespace cutsceneFrameCapture
 {
     using LORVIVIO.Base.Configuration;
-    using LORVIVIO.Base.Editor;
 
     public class WidgetCmd
     {

@@ -4,7 +4,6 @@ namespace cutsceneFrameCapture
     using System.IO;
     using System.Diagnostics;
     using LORVIVIO.Base.Configuration;
-    using SetupNamespace;
     using LORVIVIO.Base.Logging;
 
     class game

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORVIVIO.Rag.Clients;
-using LORVIVIO.Rag.Contracts.Data;
+using ragCore;
 
 namespace LORVIVIO.TechArt.Remote
 {

@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using cutsceneFrameCapture;
+using LORVIVIO.Base.Configuration;
+using Xunit;
+
+namespace FrontEnd.Tests.cutsceneFrameCapture
+{
+    [Collection("game stand-in")]
+    public class CaptureTests
+    {
+        public static readonly string Repo = FindRepo();
+        private static readonly string Sample = Path.Combine(Repo, "001_cutsceneFrameCapture", "sample");
+        private const string Overrides = "Cut Scene Debug/Current Scene/Camera Editing/Camera Overrides/";
+
+        private static string FindRepo()
+        {
+            string folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "FrontEnd.sln")))
+                folder = Path.GetDirectoryName(folder);
+            return folder;
+        }
+
+        public static void Copy(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        [Fact]
+        public void CaptureRunsOnTheSample()
+        {
+            string scratch = Directory.CreateTempSubdirectory().FullName;
+            ProcessStartInfo info = new ProcessStartInfo("bash", Path.Combine(Sample, "run.sh") + " intro_scene true 500 500");
+            info.Environment["SCRATCH"] = scratch;
+            info.Environment[ragClient.Client.PROXY_PORT_VARIABLE] = rag.StandIn.FreePort().ToString();
+            info.RedirectStandardOutput = true;
+            Process capture = Process.Start(info);
+            string output = capture.StandardOutput.ReadToEnd();
+            capture.WaitForExit();
+
+            string frameOut = Path.Combine(scratch, "x:", "frameOut");
+            Assert.Equal(6, Directory.GetFiles(Path.Combine(frameOut, "intro_scene"), "frame_*").Length);
+            Assert.Contains("Warping Player to location 120.5 -45.25 11", File.ReadAllText(Path.Combine(frameOut, "intro_scene", "CaptureLog.ulog")));
+            Assert.Contains("context=\"Complete\">intro_scene : frames 7", File.ReadAllText(Path.Combine(frameOut, "CaptureLog.ulog")));
+            Assert.Contains("-Xextracontent=X:/dlcPacks/mpPacks/mpBeta", File.ReadAllText(Path.Combine(scratch, "project", "build", "dev", "args.txt")));
+            Assert.Contains("SET Debug/Warp Player x y z h vx vy vz = 120.5 -45.25 11", output);
+            Assert.Contains("SET " + Overrides + "Use Shallow Dof = True", output);
+            Assert.Contains("SET " + Overrides + "Use Simple Dof = True", output);
+            Assert.DoesNotContain("Override Cam", output);
+            Assert.Contains("CAPTURE x:/framecap/intro_scene", output);
+        }
+
+        [Fact]
+        public void SettingsMatchTheCutsceneName()
+        {
+            Environment.SetEnvironmentVariable(ConfigFactory.TOOLSROOT_VARIABLE, Path.Combine(Sample, "tools"));
+            ProjectConfig.init();
+            Func<string, string[]> settings = name =>
+            {
+                SettingsManager manager = new SettingsManager();
+                manager.Load(name);
+                return manager.widgetList.Select(w => w.WidgetName.Split('/').Last() + "=" + (w.WidgetValue ?? "press")).ToArray();
+            };
+            Assert.Equal(new[] { "Use Shallow Dof=true", "Use Simple Dof=true", "Create PostFX widgets=press" }, settings("INTRO_scene"));
+            Assert.Equal(new[] { "Use Shallow Dof=true", "Override Cam=true", "Override Cam Using Matrix=true" }, settings("outro_scene"));
+            Assert.Equal(new[] { "Use Shallow Dof=true", "Override Cam=true" }, settings("outro_scene_2"));
+        }
+
+        [Fact]
+        public void ArgsAreRewrittenForSinglePlayerOrNot()
+        {
+            string tree = Directory.CreateTempSubdirectory().FullName;
+            Copy(Sample, tree);
+            Environment.SetEnvironmentVariable(ConfigFactory.TOOLSROOT_VARIABLE, Path.Combine(tree, "tools"));
+            ProjectConfig.init();
+            string args = Path.Combine(tree, "project", "build", "dev", "args.txt");
+
+            new ArgsManager().setArgs(false);
+            Assert.Equal(new[] { "-level=rdr3", "-extracontent=X:/dlcPacks/mpPacks/mpBeta", "-Xextracontent=X:/dlcPacks/spPacks/spIntro" }, File.ReadAllLines(args));
+            new ArgsManager().setArgs(true);
+            Assert.Equal(new[] { "-level=rdr3", "-Xextracontent=X:/dlcPacks/mpPacks/mpBeta", "-extracontent=X:/dlcPacks/spPacks/spIntro" }, File.ReadAllLines(args));
+
+            Assert.Equal(new[] { 120.5f, -45.25f, 10f }, cutxml.readPos(Path.Combine(Sample, "cuts", "intro_scene", "data.cutxml")));
+        }
+    }
+}
