@@ -58,6 +58,18 @@ namespace FrontEnd.Tests.cutsceneFrameCapture
         }
 
         [Fact]
+        public void NoArgumentsPrintTheUsage()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "cutsceneFrameCapture.dll"));
+            info.RedirectStandardOutput = true;
+            Process capture = Process.Start(info);
+            string output = capture.StandardOutput.ReadToEnd();
+            capture.WaitForExit();
+            Assert.StartsWith("args is missing", output);
+            Assert.Contains("i.e: cutsceneFrameCapture.exe mud2_ext_p1_t03 true 40000", output);
+        }
+
+        [Fact]
         public void SettingsMatchTheCutsceneName()
         {
             Environment.SetEnvironmentVariable(ConfigFactory.TOOLSROOT_VARIABLE, Path.Combine(Sample, "tools"));
