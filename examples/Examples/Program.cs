@@ -15,8 +15,9 @@ namespace Examples
             {
                 case "compress": return CompressExample.Run(rest);
                 case "rag": return RagExample.Run(rest);
+                case "livemap": return LiveMapExample.Run(rest);
                 default:
-                    Console.WriteLine("usage: Examples compress IN OUT | rag");
+                    Console.WriteLine("usage: Examples compress IN OUT | rag | livemap 127.0.0.1:PORT");
                     return 2;
             }
         }

@@ -15,20 +15,23 @@ namespace FrontEnd.Tests.rag
     public sealed class StandIn : IDisposable
     {
         public readonly int Port;
+        public readonly int RestPort = FreePort();
         private readonly Process m_Process;
         private readonly List<string> m_Lines = new List<string>();
 
-        public StandIn(int port = 0, string workingDirectory = null)
+        public StandIn(int port = 0, string outgoingChanges = "")
         {
             Port = port == 0 ? FreePort() : port;
-            ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "GameStandIn.dll"));
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameStandIn.dll") + "\" \"" + outgoingChanges + "\"");
             info.Environment[ragClient.Client.PROXY_PORT_VARIABLE] = Port.ToString();
+            info.Environment["LORVIVIO_GAME_REST_PORT"] = RestPort.ToString();
             info.RedirectStandardOutput = true;
-            info.WorkingDirectory = workingDirectory ?? AppContext.BaseDirectory;
+            info.WorkingDirectory = AppContext.BaseDirectory;
             m_Process = Process.Start(info);
             m_Process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (m_Lines) m_Lines.Add(e.Data); };
             m_Process.BeginOutputReadLine();
             WaitFor("RAG proxy listening");
+            WaitFor("REST listening");
             Environment.SetEnvironmentVariable(ragClient.Client.PROXY_PORT_VARIABLE, Port.ToString());
         }
 
@@ -59,6 +62,14 @@ namespace FrontEnd.Tests.rag
             lock (m_Lines)
                 Assert.Fail("the stand-in did not print '" + text + "'; it printed:\n" + string.Join("\n", m_Lines));
             return null;
+        }
+
+        /// <summary>
+        /// Everything printed so far.
+        /// </summary>
+        public string Output
+        {
+            get { lock (m_Lines) return string.Join("\n", m_Lines); }
         }
 
         public void Kill()
