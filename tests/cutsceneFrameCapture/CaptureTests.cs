@@ -23,7 +23,7 @@ namespace FrontEnd.Tests.cutsceneFrameCapture
             return folder;
         }
 
-        public static void Copy(string from, string to)
+        internal static void Copy(string from, string to)
         {
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
