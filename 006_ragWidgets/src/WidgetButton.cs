@@ -63,15 +63,7 @@ namespace ragWidgets
 				return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);
 			}
 
-			Widget widgetParent;
-			WidgetHeader header = WidgetHeader.Read(packet);
-			packet.End();
-			if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-			{
-				return false;
-			}
-			header.Add(packet, widgetParent, new WidgetButton(packet.BankPipe, packet.Id, header.Title, header.Memo, header.FillColor, header.ReadOnly));
-			return true;
+			return WidgetHeader.Create(packet, h => new WidgetButton(packet.BankPipe, packet.Id, h.Title, h.Memo, h.FillColor, h.ReadOnly), out errorMessage);
 		}
 
 		public static void AddHandlers(BankRemotePacketProcessor packetProcessor)

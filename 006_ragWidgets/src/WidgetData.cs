@@ -77,33 +77,10 @@ namespace ragWidgets
 			switch (packet.BankCommand)
 			{
 				case BankRemotePacket.EnumPacketType.CREATE:
-					{
-						WidgetHeader header = WidgetHeader.Read(packet);
-						Byte[] data = ReadData(packet);
-						packet.End();
-
-						Widget widgetParent;
-						if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-						{
-							return false;
-						}
-						header.Add(packet, widgetParent, new WidgetData(packet.BankPipe, packet.Id, header.Title, header.Memo, data, header.FillColor, header.ReadOnly));
-						return true;
-					}
+					return WidgetHeader.Create(packet, h => new WidgetData(packet.BankPipe, packet.Id, h.Title, h.Memo, ReadData(packet), h.FillColor, h.ReadOnly), out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE:
-					{
-						packet.Begin();
-						WidgetData widget;
-						if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-						{
-							return false;
-						}
-						widget.m_Data = ReadData(packet);
-						packet.End();
-						widget.OnValueChanged();
-						return true;
-					}
+					return WidgetHeader.Update<WidgetData>(packet, w => { w.m_Data = ReadData(packet); w.OnValueChanged(); }, out errorMessage);
 
 				default:
 					return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);

@@ -40,15 +40,7 @@ namespace ragWidgets
 				return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);
 			}
 
-			Widget widgetParent;
-			WidgetHeader header = WidgetHeader.Read(packet);
-			packet.End();
-			if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-			{
-				return false;
-			}
-			header.Add(packet, widgetParent, new WidgetGroup(packet.BankPipe, packet.Id, header.Title, header.Memo, header.FillColor, header.ReadOnly));
-			return true;
+			return WidgetHeader.Create(packet, h => new WidgetGroup(packet.BankPipe, packet.Id, h.Title, h.Memo, h.FillColor, h.ReadOnly), out errorMessage);
 		}
 
 		public static void AddHandlers(BankRemotePacketProcessor packetProcessor)
@@ -58,7 +50,7 @@ namespace ragWidgets
 	}
 
 	/// <summary>
-	/// What every CREATE packet starts with: the parent's id, title, memo, fill colour and read only.
+	/// What every CREATE packet starts with, and the handling that the widgets' packets share: the parent's id, title, memo, fill colour and read only.
 	/// </summary>
 	internal struct WidgetHeader
 	{
@@ -68,7 +60,7 @@ namespace ragWidgets
 		public Color FillColor;
 		public Boolean ReadOnly;
 
-		public static WidgetHeader Read(BankRemotePacket packet)
+		private static WidgetHeader Read(BankRemotePacket packet)
 		{
 			packet.Begin();
 			WidgetHeader header;
@@ -81,12 +73,39 @@ namespace ragWidgets
 		}
 
 		/// <summary>
-		/// Makes the new widget findable by its id and adds it to its parent.
+		/// Handles a CREATE packet: reads the header, has create read the rest of the packet and
+		/// build the widget, then makes the widget findable by its id and adds it to its parent.
 		/// </summary>
-		public void Add(BankRemotePacket packet, Widget parent, Widget widget)
+		public static Boolean Create(BankRemotePacket packet, Func<WidgetHeader, Widget> create, out String errorMessage)
 		{
+			WidgetHeader header = Read(packet);
+			Widget widget = create(header);
+			packet.End();
+
+			Widget widgetParent;
+			if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
+			{
+				return false;
+			}
 			packet.BankPipe.Associate(packet.Id, widget);
-			parent.AddChild(widget);
+			widgetParent.AddChild(widget);
+			return true;
+		}
+
+		/// <summary>
+		/// Handles a packet for an existing widget: finds the widget of type T and has update read the packet into it.
+		/// </summary>
+		public static Boolean Update<T>(BankRemotePacket packet, Action<T> update, out String errorMessage) where T : Widget
+		{
+			packet.Begin();
+			T widget;
+			if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
+			{
+				return false;
+			}
+			update(widget);
+			packet.End();
+			return true;
 		}
 	}
 }

@@ -153,58 +153,19 @@ namespace ragWidgets
 
 		public static Boolean RemoteHandler(BankRemotePacket packet, out String errorMessage)
 		{
-			WidgetSliderInt widget;
 			switch (packet.BankCommand)
 			{
 				case BankRemotePacket.EnumPacketType.CREATE:
-					{
-						WidgetHeader header = WidgetHeader.Read(packet);
-						Int32 value = packet.Read_s32();
-						Int32 mini = packet.Read_s32();
-						Int32 maxi = packet.Read_s32();
-						Int32 step = packet.Read_s32();
-						packet.End();
-
-						Widget widgetParent;
-						if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-						{
-							return false;
-						}
-						header.Add(packet, widgetParent, new WidgetSliderInt(packet.BankPipe, packet.Id, header.Title, header.Memo, value, mini, maxi, step, header.FillColor, header.ReadOnly));
-						return true;
-					}
+					return WidgetHeader.Create(packet, h => new WidgetSliderInt(packet.BankPipe, packet.Id, h.Title, h.Memo, packet.Read_s32(), packet.Read_s32(), packet.Read_s32(), packet.Read_s32(), h.FillColor, h.ReadOnly), out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE:
-					packet.Begin();
-					if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-					{
-						return false;
-					}
-					widget.m_Value = packet.Read_s32();
-					packet.End();
-					widget.OnValueChanged();
-					return true;
+					return WidgetHeader.Update<WidgetSliderInt>(packet, w => { w.m_Value = packet.Read_s32(); w.OnValueChanged(); }, out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE_DATA:
-					packet.Begin();
-					if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-					{
-						return false;
-					}
-					widget.m_Mini = packet.Read_s32();
-					widget.m_Maxi = packet.Read_s32();
-					widget.OnSliderInfoChanged();
-					return true;
+					return WidgetHeader.Update<WidgetSliderInt>(packet, w => { w.m_Mini = packet.Read_s32(); w.m_Maxi = packet.Read_s32(); w.OnSliderInfoChanged(); }, out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE_STEP:
-					packet.Begin();
-					if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-					{
-						return false;
-					}
-					widget.m_Step = packet.Read_s32();
-					widget.OnSliderInfoChanged();
-					return true;
+					return WidgetHeader.Update<WidgetSliderInt>(packet, w => { w.m_Step = packet.Read_s32(); w.OnSliderInfoChanged(); }, out errorMessage);
 
 				default:
 					return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);

@@ -109,33 +109,10 @@ namespace ragWidgets
 			switch (packet.BankCommand)
 			{
 				case BankRemotePacket.EnumPacketType.CREATE:
-					{
-						WidgetHeader header = WidgetHeader.Read(packet);
-						String value = packet.Read_const_char();
-						packet.End();
-
-						Widget widgetParent;
-						if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-						{
-							return false;
-						}
-						header.Add(packet, widgetParent, new WidgetText(packet.BankPipe, packet.Id, header.Title, header.Memo, value, header.FillColor, header.ReadOnly));
-						return true;
-					}
+					return WidgetHeader.Create(packet, h => new WidgetText(packet.BankPipe, packet.Id, h.Title, h.Memo, packet.Read_const_char(), h.FillColor, h.ReadOnly), out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE:
-					{
-						packet.Begin();
-						WidgetText widget;
-						if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-						{
-							return false;
-						}
-						widget.m_String = packet.Read_const_char() ?? System.String.Empty;
-						packet.End();
-						widget.OnValueChanged();
-						return true;
-					}
+					return WidgetHeader.Update<WidgetText>(packet, w => { w.m_String = packet.Read_const_char() ?? System.String.Empty; w.OnValueChanged(); }, out errorMessage);
 
 				default:
 					return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);

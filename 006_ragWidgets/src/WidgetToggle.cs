@@ -126,33 +126,10 @@ namespace ragWidgets
 			switch (packet.BankCommand)
 			{
 				case BankRemotePacket.EnumPacketType.CREATE:
-					{
-						WidgetHeader header = WidgetHeader.Read(packet);
-						Boolean value = packet.Read_bool();
-						packet.End();
-
-						Widget widgetParent;
-						if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-						{
-							return false;
-						}
-						header.Add(packet, widgetParent, new WidgetToggle(packet.BankPipe, packet.Id, header.Title, header.Memo, value, header.FillColor, header.ReadOnly));
-						return true;
-					}
+					return WidgetHeader.Create(packet, h => new WidgetToggle(packet.BankPipe, packet.Id, h.Title, h.Memo, packet.Read_bool(), h.FillColor, h.ReadOnly), out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE:
-					{
-						packet.Begin();
-						WidgetToggle widget;
-						if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-						{
-							return false;
-						}
-						widget.m_Checked = packet.Read_bool();
-						packet.End();
-						widget.OnValueChanged();
-						return true;
-					}
+					return WidgetHeader.Update<WidgetToggle>(packet, w => { w.m_Checked = packet.Read_bool(); w.OnValueChanged(); }, out errorMessage);
 
 				default:
 					return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);

@@ -130,35 +130,10 @@ namespace ragWidgets
 			switch (packet.BankCommand)
 			{
 				case BankRemotePacket.EnumPacketType.CREATE:
-					{
-						WidgetHeader header = WidgetHeader.Read(packet);
-						Single[] value = ReadVector(packet);
-						Single mini = packet.Read_float();
-						Single maxi = packet.Read_float();
-						packet.End();
-
-						Widget widgetParent;
-						if (!packet.BankPipe.RemoteToLocal(header.Parent, out widgetParent, out errorMessage))
-						{
-							return false;
-						}
-						header.Add(packet, widgetParent, new WidgetVector3(packet.BankPipe, packet.Id, header.Title, header.Memo, value, mini, maxi, header.FillColor, header.ReadOnly));
-						return true;
-					}
+					return WidgetHeader.Create(packet, h => new WidgetVector3(packet.BankPipe, packet.Id, h.Title, h.Memo, ReadVector(packet), packet.Read_float(), packet.Read_float(), h.FillColor, h.ReadOnly), out errorMessage);
 
 				case BankRemotePacket.EnumPacketType.UPDATE:
-					{
-						packet.Begin();
-						WidgetVector3 widget;
-						if (!packet.BankPipe.RemoteToLocal(packet.Id, out widget, out errorMessage))
-						{
-							return false;
-						}
-						widget.m_Value = ReadVector(packet);
-						packet.End();
-						widget.OnValueChanged();
-						return true;
-					}
+					return WidgetHeader.Update<WidgetVector3>(packet, w => { w.m_Value = ReadVector(packet); w.OnValueChanged(); }, out errorMessage);
 
 				default:
 					return RemoteHandlerBase(packet, GetStaticGUID(), out errorMessage);

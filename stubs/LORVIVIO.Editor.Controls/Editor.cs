@@ -92,8 +92,20 @@ namespace LORVIVIO.Editor
         {
             element.CommandBindings.Add(new CommandBinding(
                 command,
-                (s, e) => Execute(_resolver(new CommandData(e.Command, e.Parameter)), new CommandData(e.Command, e.Parameter)),
-                (s, e) => e.CanExecute = CanExecute(_resolver(new CommandData(e.Command, e.Parameter)))));
+                (s, e) =>
+                {
+                    CommandData data = new CommandData(e.Command, e.Parameter);
+                    Execute(Resolve(data), data);
+                },
+                (s, e) => e.CanExecute = CanExecute(Resolve(new CommandData(e.Command, e.Parameter)))));
+        }
+
+        /// <summary>
+        /// The parameter the resolver gives for the command's data.
+        /// </summary>
+        protected T Resolve(CommandData data)
+        {
+            return _resolver(data);
         }
     }
 

@@ -57,8 +57,6 @@ namespace LORVIVIO.UniversalLog.View.Commands
     public class FilterByFileAction : ButtonAction<UniversalLogControl>
     {
         #region Fields
-        private readonly ParameterResolverDelegate<UniversalLogControl> _resolver;
-
         /// <summary>
         /// The paths of the files that are currently hidden.
         /// </summary>
@@ -71,7 +69,6 @@ namespace LORVIVIO.UniversalLog.View.Commands
         public FilterByFileAction(ParameterResolverDelegate<UniversalLogControl> resolver, UniversalLogDataContext dataContext)
             : base(resolver)
         {
-            _resolver = resolver;
             this.UpdateDataContext(null, dataContext);
         }
         #endregion
@@ -118,7 +115,7 @@ namespace LORVIVIO.UniversalLog.View.Commands
 
         private void OnLoadedFilesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            UniversalLogControl control = _resolver(null);
+            UniversalLogControl control = this.Resolve(null);
             foreach (string filepath in _hiddenFiles.Where(path => !_dataContext.LoadedFileViewModels.Any(file => file.Filepath == path)).ToList())
             {
                 _hiddenFiles.Remove(filepath);
