@@ -1,4 +1,4 @@
-// Stand-in for the game's REST service: PUT /Scene/MapLiveEdit keeps and prints the body;
+// Stand-in for the game's REST service: PUT /Scene/MapLiveEdit prints the body;
 // GET /Scene/OutgoingChanges answers with the XML file the stand-in was started with.
 using System;
 using System.IO;
