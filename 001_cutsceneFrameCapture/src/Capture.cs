@@ -146,8 +146,8 @@ namespace cutsceneFrameCapture
 
             game.launchGame();
             Thread.Sleep(loadGameWait);
-            init();
             CutsceneIndex = 0;
+            init();
             if(CutsceneIndex !=-1)
             {
                 getCapuredCurrentFames();
@@ -203,7 +203,7 @@ namespace cutsceneFrameCapture
             }
             else
             {
-                mConnection.Dispose();
+                CutsceneIndex = -1;
                 _log.ToolErrorCtx("Connect Error", String.Format("Unable to connect to game after {0} seconds, has it load?", loadGameWait));
                 Console.ForegroundColor = ConsoleColor.Red;
                 Console.WriteLine(String.Format("Unable to connect to game after {0} seconds, has it load?", loadGameWait));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 
 namespace cutsceneFrameCapture
@@ -104,87 +105,87 @@ namespace cutsceneFrameCapture
                     string[] bline = tlines[0].Split(bracket_delimit);
                     
                     int frame = int.Parse(bline[1]);
-
+                    while (currentTrack != trackType.None && camFramesList.Count <= frame)
+                        camFramesList.Add(new camFrameInfo());
                     
                     if (currentTrack == trackType.Translation) {
-                        camFrameInfo track = new camFrameInfo();
-                        float x = float.Parse(tlines[1]);
-                        float y = float.Parse(tlines[2]);
-                        float z = float.Parse(tlines[3]);
+                        camFrameInfo track = camFramesList[frame];
+                        float x = float.Parse(tlines[1], CultureInfo.InvariantCulture);
+                        float y = float.Parse(tlines[2], CultureInfo.InvariantCulture);
+                        float z = float.Parse(tlines[3], CultureInfo.InvariantCulture);
                         track.CMTransV3 = new float[]{ x, y, z };
-                        camFramesList.Add(track);
                         
                     }
 
                     else if (currentTrack == trackType.Rotation)
                     {
-                        float roationX = float.Parse(tlines[1]);
-                        float roationY  = float.Parse(tlines[2]);
-                        float roationZ  = float.Parse(tlines[3]);
+                        float roationX = float.Parse(tlines[1], CultureInfo.InvariantCulture);
+                        float roationY  = float.Parse(tlines[2], CultureInfo.InvariantCulture);
+                        float roationZ  = float.Parse(tlines[3], CultureInfo.InvariantCulture);
                         camFramesList[frame].CmRoationV3 = new float[] { roationX, roationY, roationZ };
                     }
 
                     else if (currentTrack == trackType.FOV)
                     {
-                        camFramesList[frame].cameraFOV = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraFOV = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.DOF)
                     {
-                        float dofX = float.Parse(tlines[1]);
-                        float dofY = float.Parse(tlines[2]);
-                        float dofZ = float.Parse(tlines[3]);
+                        float dofX = float.Parse(tlines[1], CultureInfo.InvariantCulture);
+                        float dofY = float.Parse(tlines[2], CultureInfo.InvariantCulture);
+                        float dofZ = float.Parse(tlines[3], CultureInfo.InvariantCulture);
                         camFramesList[frame].cameraDOF = new float[] { dofX, dofY, dofZ };
                     }
 
                     else if (currentTrack == trackType.Strength)
                     {
-                        camFramesList[frame].cameraDOFStrength = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraDOFStrength = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.ShallowDOF)
                     {
-                        camFramesList[frame].cameraShallowDOF = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraShallowDOF = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                    else if (currentTrack == trackType.MotionBlur)
                     {
-                        camFramesList[frame].cameraMotionBlur = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraMotionBlur = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.NearOutOfFocusPlane)
                     {
-                        camFramesList[frame].cameraDepthOfFieldNearOutOfFocusPlane = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraDepthOfFieldNearOutOfFocusPlane = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.NearInFocusPlane)
                     {
-                        camFramesList[frame].cameraDepthOfFieldNearInFocusPlane = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraDepthOfFieldNearInFocusPlane = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.FarOutOfFocusPlane)
                     {
-                        camFramesList[frame].cameraDepthOfFieldFarOutOfFocusPlane = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraDepthOfFieldFarOutOfFocusPlane = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.FarInFocusPlane)
                     {
-                        camFramesList[frame].cameraDepthOfFieldFarInFocusPlane = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraDepthOfFieldFarInFocusPlane = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.SimpleDOF)
                     {
-                        camFramesList[frame].cameraSimpleDOF = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraSimpleDOF = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.CoC)
                     {
-                        camFramesList[frame].cameraCoC = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraCoC = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
 
                     else if (currentTrack == trackType.Focus)
                     {
-                        camFramesList[frame].cameraFocus = float.Parse(tlines[1]);
+                        camFramesList[frame].cameraFocus = float.Parse(tlines[1], CultureInfo.InvariantCulture);
                     }
                     
                 }

@@ -48,6 +48,7 @@ namespace cutsceneFrameCapture
                     {
                     }
                 } //end if
+                pr.Dispose();
             } // end foreach
         } // end killProcess
 

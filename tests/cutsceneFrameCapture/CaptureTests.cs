@@ -58,6 +58,39 @@ namespace FrontEnd.Tests.cutsceneFrameCapture
         }
 
         [Fact]
+        public void CaptureEndsWhenTheGameDoesNotAnswer()
+        {
+            string tree = Directory.CreateTempSubdirectory().FullName;
+            Copy(Sample, tree);
+            System.Net.Sockets.TcpListener silentProxy = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silentProxy.Start();
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "cutsceneFrameCapture.dll") + " intro_scene true 0 0");
+            info.WorkingDirectory = tree;
+            info.Environment[ConfigFactory.TOOLSROOT_VARIABLE] = Path.Combine(tree, "tools");
+            info.Environment["LORVIVIO_GAME_STANDIN"] = Path.Combine(tree, "missing.dll");
+            info.Environment[ragClient.Client.PROXY_PORT_VARIABLE] = ((System.Net.IPEndPoint)silentProxy.LocalEndpoint).Port.ToString();
+            info.RedirectStandardOutput = true;
+            Process capture = Process.Start(info);
+            string output = capture.StandardOutput.ReadToEnd();
+            capture.WaitForExit();
+            silentProxy.Stop();
+            Assert.Equal(0, capture.ExitCode);
+            Assert.Contains("Unable to connect to game after 0 seconds", output);
+        }
+
+        [Fact]
+        public void CameraFileKeysLandOnTheirFrames()
+        {
+            string camFile = Path.GetTempFileName();
+            File.WriteAllLines(camFile, new[] { "Track 0 cameraRotation", "Value[0] 10 20 30", "Track 1 cameraTranslation", "Value[2] 1.5 2.5 3.5", "Track 2 cameraFOV", "Value[1] 45.5" });
+            cameraParser.readCamFile(camFile);
+            Assert.Equal(3, cameraParser.camFramesList.Count);
+            Assert.Equal(new[] { 10f, 20f, 30f }, cameraParser.camFramesList[0].CmRoationV3);
+            Assert.Equal(45.5f, cameraParser.camFramesList[1].cameraFOV);
+            Assert.Equal(new[] { 1.5f, 2.5f, 3.5f }, cameraParser.camFramesList[2].CMTransV3);
+        }
+
+        [Fact]
         public void NoArgumentsPrintTheUsage()
         {
             ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "cutsceneFrameCapture.dll"));
