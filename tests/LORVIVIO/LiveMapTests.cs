@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -36,6 +37,7 @@ namespace FrontEnd.Tests.LORVIVIO
                 Assert.True(service.SendUpdates());
 
                 service.AddEntityAdd(new DCCEntityAdd { NodeAttributeGuid = "n-new", ArchetypeName = "prop_barrel", PositionX = 5 });
+                service.AddEntityPick((DCCEntityPick)Key(new DCCEntityPick { ArchetypeName = "prop_barrel" }, "n-new"), null);
                 service.AddEntityEdit((DCCEntityEdit)Key(new DCCEntityEdit { PositionX = 7 }, "n-new"), null);
                 service.AddEntityEdit((DCCEntityEdit)Key(new DCCEntityEdit { PositionX = 1 }, "n1"), null);
                 service.AddEntityEdit((DCCEntityEdit)Key(new DCCEntityEdit { PositionX = 2 }, "n1"), null);
@@ -68,7 +70,9 @@ namespace FrontEnd.Tests.LORVIVIO
                 XElement flags = sets[2].Element("entityFlagChanges").Element("CEntityFlagChange");
                 Assert.Equal("true", flags.Element("bOnlyRenderInShadows").Attribute("value").Value);
                 Assert.Equal("3", root.Element("incomingCameraChanges").Element("CFreeCamAdjust").Element("vPos").Attribute("z").Value);
-                Assert.Equal(n1, guid(root.Element("incomingPickerSelect").Element("CEntityPickEvent")));
+                XElement[] picks = root.Element("incomingPickerSelect").Elements("CEntityPickEvent").ToArray();
+                Assert.Equal(new[] { added, "liveedit" }, new[] { guid(picks[0]), picks[0].Element("mapSectionName").Value });
+                Assert.Equal(new[] { n1, "mapsection_a" }, new[] { guid(picks[1]), picks[1].Element("mapSectionName").Value });
             }
         }
 
@@ -86,6 +90,7 @@ namespace FrontEnd.Tests.LORVIVIO
         [Fact]
         public void GetUpdatesMatchesRegisteredNodesOnly()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // async-local: this test only
             using (StandIn game = new StandIn(0, Outgoing))
             {
                 GameToMaxLiveEditingServiceClient client = new GameToMaxLiveEditingServiceClient("127.0.0.1:" + game.RestPort);
@@ -93,7 +98,7 @@ namespace FrontEnd.Tests.LORVIVIO
                 client.RegisterMaxNode(Key(new DCCEntityKey { NodeHandle = 2 }, "n2"), null);
                 EntityLocalToWorldTransformOverride update = Assert.Single(client.GetUpdates());
                 Assert.Equal(1, update.NodeHandle);
-                Assert.Equal(new[] { 10f, 20f, 30f }, new[] { update.LocalToWorldTransform.D.X, update.LocalToWorldTransform.D.Y, update.LocalToWorldTransform.D.Z });
+                Assert.Equal(new[] { 10.5f, 20f, 30f }, new[] { update.LocalToWorldTransform.D.X, update.LocalToWorldTransform.D.Y, update.LocalToWorldTransform.D.Z });
             }
         }
 
@@ -114,8 +119,10 @@ namespace FrontEnd.Tests.LORVIVIO
                 client.OnAttributeOverrideAdded += o => log("attr+", o);
                 client.OnAttributeOverrideUpdated += o => log("attr~", o);
                 ManualResetEventSlim lost = new ManualResetEventSlim();
-                client.OnConnectionLost += () => { client.Disconnect(); lost.Set(); };
+                int lostCount = 0;
+                client.OnConnectionLost += () => { Interlocked.Increment(ref lostCount); lost.Set(); };
 
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // async-local: this test and the client's thread
                 client.Connect();
                 Func<int, string[]> waitFor = count =>
                 {
@@ -123,10 +130,10 @@ namespace FrontEnd.Tests.LORVIVIO
                     lock (events) return events.ToArray();
                 };
                 Assert.Equal(new[] { "lod+ 101175897", "lod+ 4232167117", "delete+ 555", "attr+ 101175897" }, waitFor(4));
-                Assert.Equal(150f, client.GetCachedLODOverrides()[0].Distance);
+                Assert.Equal(150.5f, client.GetCachedLODOverrides()[0].Distance);
                 Assert.Single(client.GetCachedDeleteItems());
 
-                File.WriteAllText(outgoing, File.ReadAllText(Outgoing).Replace("<distance value=\"150\" />", "<distance value=\"200\" />")
+                File.WriteAllText(outgoing, File.ReadAllText(Outgoing).Replace("<distance value=\"150.5\" />", "<distance value=\"200\" />")
                     .Replace("<iPriority value=\"2\" />", "<iPriority value=\"3\" />").Replace("<guid value=\"555\" />", "<guid value=\"556\" />"));
                 Assert.Equal(new[] { "lod~ 101175897", "delete+ 556", "attr~ 101175897" }, waitFor(7).Skip(4));
                 Assert.Equal(3, client.GetCachedAttributeOverrides()[0].Priority);
@@ -140,6 +147,9 @@ namespace FrontEnd.Tests.LORVIVIO
 
                 game.Kill();
                 Assert.True(lost.Wait(8000));
+                Thread.Sleep(1000);
+                client.Disconnect();
+                Assert.Equal(1, lostCount);
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using System.Net;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using LORVIVIO.Model.Map.SceneOverride;
 
@@ -35,7 +36,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
 
         private Thread updateThread_;
 
-        private bool updateShutdownTriggered_;
+        private volatile bool updateShutdownTriggered_;
 
         private bool connectionEstablished_;
 
@@ -44,6 +45,8 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         private IEnumerable<RuntimeEntityDeleteItem> previousEntityDeleteItems_;
 
         private IEnumerable<RuntimeAttributeOverride> previousAttributeOverrides_;
+
+        private readonly object cacheLock_ = new object();
 
         #endregion
 
@@ -105,6 +108,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
 
         public void Connect()
         {
+            updateShutdownTriggered_ = false;
             updateThread_ = new Thread(UpdateThreadMain);
             updateThread_.Start();
         }
@@ -120,7 +124,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         public RuntimeLODOverride[] GetCachedLODOverrides()
         {
             RuntimeLODOverride[] result = null;
-            lock (previousLODOverrides_)
+            lock (cacheLock_)
             {
                 result = previousLODOverrides_.ToArray();
             }
@@ -133,7 +137,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         /// </summary>
         public void ClearCachedLODOverrides()
         {
-            lock (previousLODOverrides_)
+            lock (cacheLock_)
             {
                 previousLODOverrides_ = new RuntimeLODOverride[0];
             }
@@ -145,7 +149,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         public RuntimeEntityDeleteItem[] GetCachedDeleteItems()
         {
             RuntimeEntityDeleteItem[] result = null;
-            lock (previousEntityDeleteItems_)
+            lock (cacheLock_)
             {
                 result = previousEntityDeleteItems_.ToArray();
             }
@@ -158,7 +162,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         /// </summary>
         public void ClearCachedDeleteItems()
         {
-            lock (previousEntityDeleteItems_)
+            lock (cacheLock_)
             {
                 previousEntityDeleteItems_ = new RuntimeEntityDeleteItem[0];
             }
@@ -170,7 +174,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         public RuntimeAttributeOverride[] GetCachedAttributeOverrides()
         {
             RuntimeAttributeOverride[] result = null;
-            lock (previousAttributeOverrides_)
+            lock (cacheLock_)
             {
                 result = previousAttributeOverrides_.ToArray();
             }
@@ -183,7 +187,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
         /// </summary>
         public void ClearCachedAttributeOverrides()
         {
-            lock (previousAttributeOverrides_)
+            lock (cacheLock_)
             {
                 previousAttributeOverrides_ = new RuntimeAttributeOverride[0];
             }
@@ -211,7 +215,6 @@ namespace LORVIVIO.GameRESTServices.Game.Map
 
         private void UpdateThreadMain()
         {
-            updateShutdownTriggered_ = false;
             connectionEstablished_ = false;
 
             while (!updateShutdownTriggered_)
@@ -225,29 +228,34 @@ namespace LORVIVIO.GameRESTServices.Game.Map
                     Load(sceneOverridesPathname_, lodOverrides, deleteItems, attributeOverrides);
 
                     ProcessLODOverrideUpdates(previousLODOverrides_, lodOverrides);
-                    lock (previousLODOverrides_)
+                    lock (cacheLock_)
                     {
                         previousLODOverrides_ = lodOverrides;
                     }
                                         
 
                     ProcessEntityDeleteUpdates(previousEntityDeleteItems_, deleteItems);
-                    lock (previousEntityDeleteItems_)
+                    lock (cacheLock_)
                     {
                         previousEntityDeleteItems_ = deleteItems;
                     }
 
                     ProcessAttributeOverrideUpdates(previousAttributeOverrides_, attributeOverrides);
-                    lock (previousAttributeOverrides_)
+                    lock (cacheLock_)
                     {
                         previousAttributeOverrides_ = attributeOverrides;
                     }
 
                     System.Threading.Thread.Sleep(5000);
                 }
-                else if (OnConnectionLost != null && connectionEstablished_)
+                else
                 {
-                    OnConnectionLost();
+                    if (OnConnectionLost != null && connectionEstablished_)
+                    {
+                        OnConnectionLost();
+                    }
+                    connectionEstablished_ = false;
+                    System.Threading.Thread.Sleep(5000);
                 }
             }
         }
@@ -302,16 +310,16 @@ namespace LORVIVIO.GameRESTServices.Game.Map
                         {
                             uint guid = UInt32.Parse(distOverrideItemElem.Element("guid").Attribute("value").Value);
                             uint hash = UInt32.Parse(distOverrideItemElem.Element("hash").Attribute("value").Value);
-                            float px = float.Parse(distOverrideItemElem.Element("posn").Attribute("x").Value);
-                            float py = float.Parse(distOverrideItemElem.Element("posn").Attribute("y").Value);
-                            float pz = float.Parse(distOverrideItemElem.Element("posn").Attribute("z").Value);
+                            float px = float.Parse(distOverrideItemElem.Element("posn").Attribute("x").Value, CultureInfo.InvariantCulture);
+                            float py = float.Parse(distOverrideItemElem.Element("posn").Attribute("y").Value, CultureInfo.InvariantCulture);
+                            float pz = float.Parse(distOverrideItemElem.Element("posn").Attribute("z").Value, CultureInfo.InvariantCulture);
                             String imapName = distOverrideItemElem.Element("imapName").Value;
                             String modelName = "?????";
                             if (distOverrideItemElem.Element("modelName") != null)
                             {
                                 modelName = distOverrideItemElem.Element("modelName").Value;
                             }
-                            float distance = float.Parse(distOverrideItemElem.Element("distance").Attribute("value").Value);
+                            float distance = float.Parse(distOverrideItemElem.Element("distance").Attribute("value").Value, CultureInfo.InvariantCulture);
 
                             RuntimeLODOverride lodOverride = new RuntimeLODOverride(hash, guid, px, py, pz, imapName, modelName);
                             lodOverride.Distance = distance;
@@ -331,7 +339,7 @@ namespace LORVIVIO.GameRESTServices.Game.Map
                         try
                         {
                             uint guid = UInt32.Parse(childDistOverrideItemElem.Element("guid").Attribute("value").Value);
-                            float childDistance = float.Parse(childDistOverrideItemElem.Element("distance").Attribute("value").Value);
+                            float childDistance = float.Parse(childDistOverrideItemElem.Element("distance").Attribute("value").Value, CultureInfo.InvariantCulture);
 
                             // If our distance map doesn't have the guid, then simply construct a new one.
                             if (distOverrideGuidMap.ContainsKey(guid))
@@ -341,9 +349,9 @@ namespace LORVIVIO.GameRESTServices.Game.Map
                             else
                             {
                                 uint hash = UInt32.Parse(childDistOverrideItemElem.Element("hash").Attribute("value").Value);
-                                float px = float.Parse(childDistOverrideItemElem.Element("posn").Attribute("x").Value);
-                                float py = float.Parse(childDistOverrideItemElem.Element("posn").Attribute("y").Value);
-                                float pz = float.Parse(childDistOverrideItemElem.Element("posn").Attribute("z").Value);
+                                float px = float.Parse(childDistOverrideItemElem.Element("posn").Attribute("x").Value, CultureInfo.InvariantCulture);
+                                float py = float.Parse(childDistOverrideItemElem.Element("posn").Attribute("y").Value, CultureInfo.InvariantCulture);
+                                float pz = float.Parse(childDistOverrideItemElem.Element("posn").Attribute("z").Value, CultureInfo.InvariantCulture);
                                 String imapName = childDistOverrideItemElem.Element("imapName").Value;
                                 String modelName = "?????";
                                 if (childDistOverrideItemElem.Element("modelName") != null)
@@ -374,9 +382,9 @@ namespace LORVIVIO.GameRESTServices.Game.Map
                         {
                             uint guid = UInt32.Parse(deleteItemElem.Element("guid").Attribute("value").Value);
                             uint hash = UInt32.Parse(deleteItemElem.Element("hash").Attribute("value").Value);
-                            float px = float.Parse(deleteItemElem.Element("posn").Attribute("x").Value);
-                            float py = float.Parse(deleteItemElem.Element("posn").Attribute("y").Value);
-                            float pz = float.Parse(deleteItemElem.Element("posn").Attribute("z").Value);
+                            float px = float.Parse(deleteItemElem.Element("posn").Attribute("x").Value, CultureInfo.InvariantCulture);
+                            float py = float.Parse(deleteItemElem.Element("posn").Attribute("y").Value, CultureInfo.InvariantCulture);
+                            float pz = float.Parse(deleteItemElem.Element("posn").Attribute("z").Value, CultureInfo.InvariantCulture);
                             String imapName = deleteItemElem.Element("imapName").Value;
                             String modelName = "?????";
                             if (deleteItemElem.Element("modelName") != null)
@@ -402,9 +410,9 @@ namespace LORVIVIO.GameRESTServices.Game.Map
                         {
                             uint guid = UInt32.Parse(attrOverrideItemElem.Element("guid").Attribute("value").Value);
                             uint hash = UInt32.Parse(attrOverrideItemElem.Element("hash").Attribute("value").Value);
-                            float px = float.Parse(attrOverrideItemElem.Element("posn").Attribute("x").Value);
-                            float py = float.Parse(attrOverrideItemElem.Element("posn").Attribute("y").Value);
-                            float pz = float.Parse(attrOverrideItemElem.Element("posn").Attribute("z").Value);
+                            float px = float.Parse(attrOverrideItemElem.Element("posn").Attribute("x").Value, CultureInfo.InvariantCulture);
+                            float py = float.Parse(attrOverrideItemElem.Element("posn").Attribute("y").Value, CultureInfo.InvariantCulture);
+                            float pz = float.Parse(attrOverrideItemElem.Element("posn").Attribute("z").Value, CultureInfo.InvariantCulture);
                             String imapName = attrOverrideItemElem.Element("imapName").Value;
                             String modelName = "?????";
                             if (attrOverrideItemElem.Element("modelName") != null)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -110,10 +111,10 @@ public class GameToMaxLiveEditingServiceClient
 		}
 
 		matrix = new Matrix34f(
-			new Vector3f( float.Parse( tokens[0] ), float.Parse( tokens[4] ), float.Parse( tokens[8] ) ),
-			new Vector3f( float.Parse( tokens[1] ), float.Parse( tokens[5] ), float.Parse( tokens[9] ) ),
-			new Vector3f( float.Parse( tokens[2] ), float.Parse( tokens[6] ), float.Parse( tokens[10] ) ),
-			new Vector3f( float.Parse( tokens[3] ), float.Parse( tokens[7] ), float.Parse( tokens[11] ) ) );
+			new Vector3f( float.Parse( tokens[0], CultureInfo.InvariantCulture ), float.Parse( tokens[4], CultureInfo.InvariantCulture ), float.Parse( tokens[8], CultureInfo.InvariantCulture ) ),
+			new Vector3f( float.Parse( tokens[1], CultureInfo.InvariantCulture ), float.Parse( tokens[5], CultureInfo.InvariantCulture ), float.Parse( tokens[9], CultureInfo.InvariantCulture ) ),
+			new Vector3f( float.Parse( tokens[2], CultureInfo.InvariantCulture ), float.Parse( tokens[6], CultureInfo.InvariantCulture ), float.Parse( tokens[10], CultureInfo.InvariantCulture ) ),
+			new Vector3f( float.Parse( tokens[3], CultureInfo.InvariantCulture ), float.Parse( tokens[7], CultureInfo.InvariantCulture ), float.Parse( tokens[11], CultureInfo.InvariantCulture ) ) );
 		return true;
 	}
 

@@ -190,7 +190,7 @@ public class LiveMapEditingService
 			dccEntityPick.ContainerAttributeGuid, dccEntityPick.NodeAttributeGuid,
 			out guid );
 			
-		EntityPick entityPick = this.CreateEntityPick( guid, dccEntityPick );
+		EntityPick entityPick = this.CreateEntityPick( guid, mapSectionName, dccEntityPick );
 		this.entityPicks_.Add( entityPick );
 	}
 
@@ -307,13 +307,15 @@ public class LiveMapEditingService
 	/// Construct a game entity pick from the dcc entity pick.
 	/// </summary>
 	/// <param name="guid">Runtime guid.</param>
+	/// <param name="mapSectionName">Map section name, as resolved for the entity.</param>
 	/// <param name="dccEntityPick">Entity pick data from DCC.</param>
 	/// <returns>An entity pick to send to the game.</returns>
 	private EntityPick CreateEntityPick( uint guid,
+										string mapSectionName,
 										DCCEntityPick dccEntityPick )
 	{
 		EntityPick entityFlagChange = new EntityPick( guid,
-														dccEntityPick.MapSectionName,
+														mapSectionName,
 														dccEntityPick.ArchetypeName );
 		return entityFlagChange;
 	}
