@@ -105,7 +105,7 @@ namespace ragWidgets
 
 			if (this.IsModified())
 			{
-				data["default"] = m_Items[(int)m_DefaultValue];
+				data["default"] = m_Items[(int)(m_DefaultValue - m_Offset)];
 			}
 
 			return true;
@@ -114,7 +114,8 @@ namespace ragWidgets
 		public override void DeSerializeFromJSON(JsonData data)
 		{
 			int index = m_Items.IndexOf((String)data["value"]);
-			Value = (long)index;
+			if (index >= 0)
+				Value = (long)index;
 		}
 
 		public override string ProcessCommand(string[] args)
@@ -138,7 +139,7 @@ namespace ragWidgets
 
 				if (s.ToLower() == args[0].ToLower())
 				{
-					Value = i - m_Offset;
+					Value = i;
 					return "";
 				}
 			}
@@ -158,7 +159,7 @@ namespace ragWidgets
 				String s = m_Items[i];
 				if (s.ToLower() == sName.ToLower())
 				{
-					Value = i - m_Offset;
+					Value = i;
 					return;
 				}
 			}
@@ -185,7 +186,7 @@ namespace ragWidgets
 
 		public override void ResetToDefault()
 		{
-			Value = m_DefaultValue;
+			Value = m_DefaultValue - m_Offset;
 		}
 
         public override void UpdateRemote()

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -46,7 +47,7 @@ namespace ragWidgets
 			{
 				for (int j = 0; j < NumColumns; j++)
 				{
-					stringBuilder.Append(m_matrix[i][j]);
+					stringBuilder.Append(m_matrix[i][j].ToString(CultureInfo.InvariantCulture));
 					if ((i != NumRows - 1) || (j != NumColumns - 1))
 					{
 						stringBuilder.Append(',');
@@ -70,7 +71,7 @@ namespace ragWidgets
 					{
 						for (int j = 0; j < NumColumns; j++)
 						{
-							m_matrix[i][j] = float.Parse(strFloats[NumColumns * i + j]);
+							m_matrix[i][j] = float.Parse(strFloats[NumColumns * i + j], CultureInfo.InvariantCulture);
 						}
 					}
 				}

@@ -286,7 +286,7 @@ namespace ragWidgets
 					break;
 
 				default:
-					break;
+					return null;
 			}
 
 			return "";

@@ -132,7 +132,7 @@ namespace LORVIVIO.TechArt.RemoteConnection
         public bool SendCommand(string cmd)
         {
             string result = ragClient.Client.Context.Console.SendCommand(cmd);
-            return true;
+            return result != null && ragClient.Client.Context.Console.IsConnected();
         }
 
         public void SendSyncCommand()

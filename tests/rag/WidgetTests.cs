@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -82,7 +83,7 @@ namespace FrontEnd.Tests.rag
         private void CreateMatrix(int guid, uint id, string title, int count)
         {
             BankRemotePacket packet = p.Create(guid, id, 2, title);
-            for (int i = 0; i < count; i++) packet.Write_float(i);
+            for (int i = 0; i < count; i++) packet.Write_float(i + 0.5f);
             packet.Write_float(-100f);
             packet.Write_float(100f);
             packet.Write_float(1f);
@@ -110,8 +111,8 @@ namespace FrontEnd.Tests.rag
             Assert.Equal(new[] { "low", "medium", "high" }, p.Find<WidgetCombo>(6).Items);
             Assert.Equal(1, p.Find<WidgetCombo>(6).Value);
             Assert.Equal(3, p.Find<WidgetMatrix33>(7).NumRows);
-            Assert.Equal(11f, p.Find<WidgetMatrix34>(8).Value[3][2]);
-            Assert.Equal(15f, p.Find<WidgetMatrix44>(9).Value[3][3]);
+            Assert.Equal(11.5f, p.Find<WidgetMatrix34>(8).Value[3][2]);
+            Assert.Equal(15.5f, p.Find<WidgetMatrix44>(9).Value[3][3]);
             Assert.True(p.Find<WidgetVCR>(10).CanPlayForwards);
             Assert.True(p.Find<WidgetTreeList>(11).AllowDrag);
             Assert.True(p.Find<WidgetToggle>(13).Checked);
@@ -321,6 +322,7 @@ namespace FrontEnd.Tests.rag
         [Fact]
         public void XmlAndJsonRoundTrip()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // async-local: this test only
             StringWriter text = new StringWriter();
             XmlTextWriter writer = new XmlTextWriter(text);
             writer.WriteStartElement("Widgets");
@@ -344,7 +346,7 @@ namespace FrontEnd.Tests.rag
             }
             Assert.Equal(0.5f, p.Find<WidgetSliderFloat>(5).Value);
             Assert.Equal(1, p.Find<WidgetCombo>(6).Value);
-            Assert.Equal(8f, p.Find<WidgetMatrix33>(7).Value[2][2]);
+            Assert.Equal(8.5f, p.Find<WidgetMatrix33>(7).Value[2][2]);
             Assert.True(p.Find<WidgetToggle>(13).Checked);
             Assert.Equal("hello", p.Find<WidgetText>(14).String);
 
@@ -359,6 +361,38 @@ namespace FrontEnd.Tests.rag
                 widget.DeSerializeFromJSON(JsonMapper.ToObject(saved));
                 Assert.False(widget.IsModified(), widget.Title);
             }
+        }
+
+        [Fact]
+        public void ComboWithAnOffsetSelectsByItemIndex()
+        {
+            BankRemotePacket packet = p.Create(ComboS32, 18, 2, "Offset");
+            packet.Write_s32(11);
+            packet.Write_s32(3);
+            packet.Write_s32(10);
+            p.Deliver(packet);
+            string[] items = { "low", "medium", "high" };
+            for (int i = 0; i < items.Length; i++)
+            {
+                packet = p.FromGame(BankRemotePacket.EnumPacketType.BK_PACKET_COMBO_SEND_STRING, ComboS32, 18);
+                packet.Write_s32(i);
+                packet.Write_const_char(items[i]);
+                p.Deliver(packet);
+            }
+            WidgetCombo combo = p.Find<WidgetCombo>(18);
+            Assert.Equal("medium", combo.ProcessCommand(new string[0]));
+
+            Assert.Equal("", combo.ProcessCommand(new[] { "high" }));
+            Assert.Equal(2, combo.Value);
+            JsonData data = new JsonData();
+            combo.SerializeToJSON(data);
+            Assert.Equal("{\"value\":\"high\",\"default\":\"medium\"}", data.ToJson());
+            combo.ReceiveData(System.Text.Encoding.ASCII.GetBytes("low"));
+            Assert.Equal(0, combo.Value);
+            combo.ResetToDefault();
+            Assert.Equal(1, combo.Value);
+            combo.DeSerializeFromJSON(JsonMapper.ToObject("{\"value\":\"ultra\"}"));
+            Assert.Equal(1, combo.Value);
         }
 
         [Fact]
