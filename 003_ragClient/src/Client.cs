@@ -84,6 +84,7 @@ namespace ragClient
                 if (s_context.Console.IsConnected())
                     return;
 
+                NamedPipeSocket pipe = null;
                 try
                 {
                     s_proxy = new ProxyConnection("ragClient", s_log);
@@ -97,7 +98,7 @@ namespace ragClient
                             throw new TimeoutException("The proxy did not connect to port " + s_proxyLock.Port);
                         Thread.Sleep(50);
                     }
-                    NamedPipeSocket pipe = new NamedPipeSocket(s_proxyLock.Listener.AcceptSocket());
+                    pipe = new NamedPipeSocket(s_proxyLock.Listener.AcceptSocket());
 
                     bool timedOut;
                     ProxyHandshake.HandshakeResult result = new ProxyHandshake.HandshakeResult();
@@ -113,6 +114,8 @@ namespace ragClient
                 catch (Exception ex)
                 {
                     s_log.ToolException(ex, "Could not connect to the game.");
+                    if (pipe != null)
+                        pipe.Close();
                     CloseConnections();
                 }
             }
@@ -133,7 +136,8 @@ namespace ragClient
                     s_proxyLock.Release();
                 s_proxyLock = null;
                 Handshake = null;
-                s_bankManager.Bank.Clear();
+                lock (s_bankManager.Bank)
+                    s_bankManager.Bank.Clear();
             }
         }
 

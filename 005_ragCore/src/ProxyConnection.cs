@@ -126,6 +126,8 @@ namespace ragCore
             }
             catch (Exception)
             {
+                if (this._client != null)
+                    this._client.Close();
                 proxyLock.Release();
                 throw;
             }
@@ -138,7 +140,7 @@ namespace ragCore
         public void DisconnectFromProxy()
         {
             Thread.Sleep(1000);
-            if (!this._proxyConnected)
+            if (!this._proxyConnected || this._userDisconnect)
             {
                 _log.Message("ProxyConnection already disconnected.");
                 return;
@@ -180,6 +182,10 @@ namespace ragCore
             catch (System.IO.IOException ex)
             {
                 _log.ToolException(ex, "ProxyConnection presumably already disconnected.");
+            }
+            finally
+            {
+                this._client.Close();
             }
         }
         #endregion // Controller Methods
