@@ -68,7 +68,7 @@ namespace LORVIVIO.UniversalLog.Commands
                         {
                             foreach (string filepath in dc.LoadedFileViewModels.Select(item => Path.GetFullPath(item.Filepath)))
                             {
-                                string relativepath = filepath.Replace(commonRoot, "").TrimStart(Path.DirectorySeparatorChar);
+                                string relativepath = filepath.Substring(commonRoot.Length).TrimStart(Path.DirectorySeparatorChar);
                                 archive.CreateEntryFromFile(filepath, relativepath, CompressionLevel.Optimal);
                             }
                         }

@@ -145,6 +145,7 @@ namespace LORVIVIO.UniversalLog.Commands
             {
                 lock (_internalCommands)
                 {
+                    command = _internalCommands[id];
                     if (command == null)
                     {
                         command = CreateCommand(commandId.ToString(), icon);

@@ -21,18 +21,15 @@ namespace LORVIVIO.UniversalLog.View
         {
             get
             {
-                if (!m_contextMenu.HasValue)
+                lock (m_syncRoot)
                 {
-                    lock (m_syncRoot)
+                    if (!m_contextMenu.HasValue)
                     {
-                        if (!m_contextMenu.HasValue)
-                        {
-                            m_contextMenu = new Guid("D91EFAAB-340A-49EB-AFB3-1D034B149804");
-                        }
+                        m_contextMenu = new Guid("D91EFAAB-340A-49EB-AFB3-1D034B149804");
                     }
-                }
 
-                return m_contextMenu.Value;
+                    return m_contextMenu.Value;
+                }
             }
         }
         #endregion // Static Properties

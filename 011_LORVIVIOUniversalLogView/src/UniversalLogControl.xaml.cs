@@ -257,7 +257,6 @@ namespace LORVIVIO.UniversalLog.View
                     if (String.CompareOrdinal(column.SortMemberPath, sortColumn) == 0)
                     {
                         sortedColumn = column;
-                        break;
                     }
                 }
 
@@ -484,7 +483,7 @@ namespace LORVIVIO.UniversalLog.View
         internal void SetSearchProperties(Regex expression, bool filter)
         {
             this.SearchExpression = expression;
-            if (this._searchFilteringEnabled != filter)
+            if (this._searchFilteringEnabled != filter || filter)
             {
                 this._searchFilteringEnabled = filter;
                 this.ForceFilter();

@@ -83,6 +83,13 @@ namespace FrontEnd.Tests.UniversalLog
             Assert.Equal(new[] { "a.ulog", "b.ulog" }, dc.LoadedFileViewModels.Select(file => Path.GetFileName(file.Filepath)));
             Assert.Equal(4, dc.Messages.Count);
 
+            File.Delete(zip);
+            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+                archive.CreateEntryFromFile(paths[1], "b.ulog");
+            UniversalLogDataContext newer = new UniversalLogDataContext();
+            newer.OpenFiles(new[] { zip }, false);
+            Assert.Equal("b.ulog", Path.GetFileName(Assert.Single(newer.LoadedFileViewModels).Filepath));
+
             string saved = Path.Combine(m_Folder, "saved.ulog");
             Assert.True(dc.SaveFile(saved));
             UniversalLogDataContext reopened = new UniversalLogDataContext();

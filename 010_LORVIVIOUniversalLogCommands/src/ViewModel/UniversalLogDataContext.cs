@@ -158,6 +158,10 @@ namespace LORVIVIO.UniversalLog.ViewModel
             }
 
             string folder = Path.Combine(Path.GetTempPath(), "ulogzip", Path.GetFileNameWithoutExtension(path));
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
             ZipFile.ExtractToDirectory(path, folder, true);
             return Directory.GetFiles(folder, "*.ulog", SearchOption.AllDirectories).OrderBy(file => file);
         }
