@@ -24,9 +24,11 @@ namespace LORVIVIO.TechArt.Newsfeed
             newsFeeds = new List<FeedDef>();
             tags = new Dictionary<string, string>();
             string sourceFile = Path.Combine(Config.g_Config.ToolsRoot, "wildwest", "etc", "config", "general", "newsFeeds.xml");
-            StreamReader sr = new StreamReader(sourceFile);
             XmlDocument doc = new XmlDocument();
-            doc.Load(sr);
+            using (StreamReader sr = new StreamReader(sourceFile))
+            {
+                doc.Load(sr);
+            }
             XmlNode documentElement = doc.DocumentElement;
 
             XmlNodeList nodeList = documentElement.SelectNodes(".//newsFeed");
