@@ -29,19 +29,7 @@ namespace FrontEnd.Tests.rag
             packet.Write_bool(false);
             p.Deliver(packet);
 
-            packet = p.Create(ComboS32, 6, 2, "Combo");
-            packet.Write_s32(1);
-            packet.Write_s32(3);
-            packet.Write_s32(0);
-            p.Deliver(packet);
-            string[] items = { "low", "medium", "high" };
-            for (int i = 0; i < items.Length; i++)
-            {
-                packet = p.FromGame(BankRemotePacket.EnumPacketType.BK_PACKET_COMBO_SEND_STRING, ComboS32, 6);
-                packet.Write_s32(i);
-                packet.Write_const_char(items[i]);
-                p.Deliver(packet);
-            }
+            CreateCombo(6, "Combo", 1, 0);
 
             CreateMatrix(WidgetMatrix33.GetStaticGUID(), 7, "M33", 9);
             CreateMatrix(WidgetMatrix34.GetStaticGUID(), 8, "M34", 12);
@@ -78,6 +66,23 @@ namespace FrontEnd.Tests.rag
             packet.Write_s32(3);
             packet.WriteBytes(new byte[] { 1, 2, 3 });
             p.Deliver(packet);
+        }
+
+        private void CreateCombo(uint id, string title, int value, int offset)
+        {
+            BankRemotePacket packet = p.Create(ComboS32, id, 2, title);
+            packet.Write_s32(value);
+            packet.Write_s32(3);
+            packet.Write_s32(offset);
+            p.Deliver(packet);
+            string[] items = { "low", "medium", "high" };
+            for (int i = 0; i < items.Length; i++)
+            {
+                packet = p.FromGame(BankRemotePacket.EnumPacketType.BK_PACKET_COMBO_SEND_STRING, ComboS32, id);
+                packet.Write_s32(i);
+                packet.Write_const_char(items[i]);
+                p.Deliver(packet);
+            }
         }
 
         private void CreateMatrix(int guid, uint id, string title, int count)
@@ -366,19 +371,7 @@ namespace FrontEnd.Tests.rag
         [Fact]
         public void ComboWithAnOffsetSelectsByItemIndex()
         {
-            BankRemotePacket packet = p.Create(ComboS32, 18, 2, "Offset");
-            packet.Write_s32(11);
-            packet.Write_s32(3);
-            packet.Write_s32(10);
-            p.Deliver(packet);
-            string[] items = { "low", "medium", "high" };
-            for (int i = 0; i < items.Length; i++)
-            {
-                packet = p.FromGame(BankRemotePacket.EnumPacketType.BK_PACKET_COMBO_SEND_STRING, ComboS32, 18);
-                packet.Write_s32(i);
-                packet.Write_const_char(items[i]);
-                p.Deliver(packet);
-            }
+            CreateCombo(18, "Offset", 11, 10);
             WidgetCombo combo = p.Find<WidgetCombo>(18);
             Assert.Equal("medium", combo.ProcessCommand(new string[0]));
 
