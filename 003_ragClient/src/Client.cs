@@ -104,7 +104,6 @@ namespace ragClient
                     ProxyHandshake.HandshakeResult result = new ProxyHandshake.HandshakeResult();
                     if (!ProxyHandshake.DoHandshake(pipe, s_log, out timedOut, ref result))
                     {
-                        pipe.Close();
                         throw new InvalidOperationException(timedOut ? "The game's handshake timed out." : "The game's handshake was refused.");
                     }
                     Handshake = result;
