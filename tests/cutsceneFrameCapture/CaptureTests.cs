@@ -12,7 +12,7 @@ namespace FrontEnd.Tests.cutsceneFrameCapture
     public class CaptureTests
     {
         public static readonly string Repo = FindRepo();
-        private static readonly string Sample = Path.Combine(Repo, "001_cutsceneFrameCapture", "sample");
+        private static readonly string Sample = Path.Combine(Repo, "cutsceneFrameCapture", "sample");
         private const string Overrides = "Cut Scene Debug/Current Scene/Camera Editing/Camera Overrides/";
 
         private static string FindRepo()
