@@ -15,7 +15,7 @@ namespace FrontEnd.Tests.Newsfeed
         private static string CopySample()
         {
             string tree = Directory.CreateTempSubdirectory().FullName;
-            cutsceneFrameCapture.CaptureTests.Copy(Path.Combine(cutsceneFrameCapture.CaptureTests.Repo, "007_LORVIVIOTechArtNewsfeed", "sample"), tree);
+            cutsceneFrameCapture.CaptureTests.Copy(Path.Combine(cutsceneFrameCapture.CaptureTests.Repo, "LORVIVIO.TechArt.Newsfeed", "sample"), tree);
             return tree;
         }
 
