@@ -1,5 +1,4 @@
 using LORVIVIO.Editor;
-using LORVIVIO.Editor.SharedCommands;
 
 namespace LORVIVIO.UniversalLog.Commands
 {

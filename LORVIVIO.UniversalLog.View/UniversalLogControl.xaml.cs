@@ -8,12 +8,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Threading;
 using LORVIVIO.Base.Extensions;
 using LORVIVIO.Base.Logging;
 using LORVIVIO.Editor;
 using LORVIVIO.Editor.Controls.Helpers;
-using LORVIVIO.Editor.SharedCommands;
 using LORVIVIO.UniversalLog.Commands;
 using LORVIVIO.UniversalLog.View.Commands;
 using LORVIVIO.UniversalLog.ViewModel;
@@ -347,7 +347,7 @@ namespace LORVIVIO.UniversalLog.View
         private void AttachCommandBindings()
         {
             _copyAction = new CopyAction(this.SelectedItemsResolver);
-            _copyAction.AddBinding(SolvitraCommands.Copy, this);
+            _copyAction.AddBinding(ApplicationCommands.Copy, this);
 
             _filterByLogLevelAction = new FilterByLogLevelAction(this.ControlResolver);
             _filterByLogLevelAction.AddBinding(UniversalLogCommands.FilterByLogLevel, this);

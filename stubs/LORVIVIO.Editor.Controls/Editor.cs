@@ -1,4 +1,4 @@
-// Stand-in for the maker's editor framework (LORVIVIO.Editor, LORVIVIO.Editor.SharedCommands): command
+// Stand-in for the maker's editor framework (LORVIVIO.Editor): command
 // actions, their services and the commands built from a string table. Only what the parts call.
 using System;
 using System.ComponentModel.Design;
@@ -207,17 +207,6 @@ namespace LORVIVIO.Editor
             BitmapSource source = BitmapSource.Create(16, 16, 96, 96, PixelFormats.Bgra32, null, new byte[16 * 16 * 4], 16 * 4);
             source.Freeze();
             return source;
-        }
-    }
-}
-
-namespace LORVIVIO.Editor.SharedCommands
-{
-    public static class SolvitraCommands
-    {
-        public static RoutedUICommand Copy
-        {
-            get { return ApplicationCommands.Copy; }
         }
     }
 }
