@@ -112,10 +112,10 @@ namespace LORVIVIO.UniversalLog.Commands
         {
             string header = _commandResourceManager.GetString(id, CommandStringCategory.DefaultText);
             string description = _commandResourceManager.GetString(id, CommandStringCategory.DefaultToolTip);
-            string heatKeyFormat = _commandResourceManager.GetString(id, CommandStringCategory.DefaultInputGestureText);
+            string hotKeyFormat = _commandResourceManager.GetString(id, CommandStringCategory.DefaultInputGestureText);
             System.Windows.Input.InputGestureCollection gestures = _commandResourceManager.GetGestures(id);
 
-            return new RockstarRoutedCommand(header, typeof(UniversalLogCommands), gestures, heatKeyFormat, description, icon);
+            return new RockstarRoutedCommand(header, typeof(UniversalLogCommands), gestures, hotKeyFormat, description, icon);
         }
 
         /// <summary>
