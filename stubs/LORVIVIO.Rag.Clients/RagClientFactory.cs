@@ -1,5 +1,5 @@
 // Stand-in for the maker's RAG client library (LORVIVIO.Rag.Clients): game connections and widget
-// clients, handing on to ragClient.Client and RemoteConnection (009).
+// clients, handing on to ragClient.Client and LORVIVIO.TechArt.RemoteConnection.
 using System;
 using System.Collections.Generic;
 using LORVIVIO.TechArt.RemoteConnection;
