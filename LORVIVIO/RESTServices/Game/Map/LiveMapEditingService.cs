@@ -314,10 +314,10 @@ public class LiveMapEditingService
 										string mapSectionName,
 										DCCEntityPick dccEntityPick )
 	{
-		EntityPick entityFlagChange = new EntityPick( guid,
+		EntityPick entityPick = new EntityPick( guid,
 														mapSectionName,
 														dccEntityPick.ArchetypeName );
-		return entityFlagChange;
+		return entityPick;
 	}
 
 	/// <summary>
