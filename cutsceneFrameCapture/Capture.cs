@@ -42,7 +42,7 @@ namespace cutsceneFrameCapture
         private static string CutsceneStopSelectedCutScene = "Cut Scene Debug/Start or End Selected Cut scene";
         private static string CutscenePlaybackWidgetName = @"Cut Scene Debug/Current Scene/Play Back/Playback";
         private static string CutsceneCurrentFrameWidgetName = @"Cut Scene Debug/Current Scene/Play Back/Current Frame";
-        private static string CutsceneLeepEndFrame = @"Cut Scene Debug/Current Scene/Play Back/Loop End Frame";
+        private static string CutsceneLoopEndFrame = @"Cut Scene Debug/Current Scene/Play Back/Loop End Frame";
         private static string CameraOverridesWidgetName = @"Cut Scene Debug/Current Scene/Camera Editing/Camera Overrides/Override Cam";
         private static string CameraPositionWidgetName = @"Cut Scene Debug/Current Scene/Camera Editing/Camera Overrides/Cam Position";
         private static string CameraRotationWidgetName = @"Cut Scene Debug/Current Scene/Camera Editing/Camera Overrides/Cam Rotation";
@@ -172,8 +172,7 @@ namespace cutsceneFrameCapture
             }
             else
             {
-                float[] temp = new float[3];
-                return temp;
+                return new float[3];
             }
         }
 
@@ -291,7 +290,6 @@ namespace cutsceneFrameCapture
                         //setting string / int widget
                     else
                     {
-                        Type WidgetType = wc.WidgetValue.GetType();
                         if (wc.WidgetValue.GetType() == typeof(string))
                         {
                             client.WriteStringWidget(wc.WidgetName, wc.WidgetValue);

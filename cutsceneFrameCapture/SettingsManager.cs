@@ -30,10 +30,10 @@ namespace cutsceneFrameCapture
             if (File.Exists(frameCapConfigFile))
             {
                 // Load the frameCaptureConfig.xml file
-                String[] definitionPath = { ProjectConfig.branch.Metadata + "/definitions/" };
+                String definitionPath = ProjectConfig.branch.Metadata + "/definitions/";
 
                 this.structDict = new LORVIVIO.Metadata.Model.StructureDictionary();
-                this.structDict.Load(ProjectConfig.branch, definitionPath[0]);
+                this.structDict.Load(ProjectConfig.branch, definitionPath);
 
                 if (this.structDict.ContainsKey("FrameDumpSettingsManager"))
                 {

@@ -37,8 +37,7 @@ namespace cutsceneFrameCapture
 
         private static string[] ReadFile(string mFile)
         {
-            string[] data = System.IO.File.ReadAllLines(mFile);
-            return data;
+            return System.IO.File.ReadAllLines(mFile);
         }
         private static void parseInfo()
         {

@@ -16,8 +16,7 @@ namespace cutsceneFrameCapture
             string cuty = cameraTrans.Attributes["y"].Value;
             string cutz = cameraTrans.Attributes["z"].Value;
 
-            float[] returnfloat = new float[] { float.Parse(cutx), float.Parse(cuty), float.Parse(cutz) };
-            return returnfloat;
+            return new float[] { float.Parse(cutx), float.Parse(cuty), float.Parse(cutz) };
         }
     }
 }
