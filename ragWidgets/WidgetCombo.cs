@@ -115,7 +115,7 @@ namespace ragWidgets
 		{
 			int index = m_Items.IndexOf((String)data["value"]);
 			if (index >= 0)
-				Value = (long)index;
+				Value = index;
 		}
 
 		public override string ProcessCommand(string[] args)

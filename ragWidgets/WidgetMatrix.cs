@@ -167,10 +167,10 @@ namespace ragWidgets
 
 		public override void ReceiveData(byte[] bytes)
 		{
-			int numBytes = bytes.Length / sizeof(float);
-			int expectedBytes = NumRows * NumColumns;
+			int numFloats = bytes.Length / sizeof(float);
+			int expectedFloats = NumRows * NumColumns;
 
-			if (numBytes != expectedBytes)
+			if (numFloats != expectedFloats)
 			{
 				return;
 			}
@@ -185,7 +185,7 @@ namespace ragWidgets
 			{
 				for (int j = 0; j < NumColumns; j++)
 				{
-					float val = BitConverter.ToSingle(bytes, byteIndex); byteIndex += 4;
+					float val = BitConverter.ToSingle(bytes, byteIndex); byteIndex += sizeof(float);
 					if (val < m_minimum || val > m_maximum)
 					{
 						return;
